@@ -18,6 +18,10 @@ namespace torneTec.Veos.Components
 
     private delegate void LoggerDelegate( [MarshalAs(UnmanagedType.LPStr)] string logMessage );
 
+    // Held here, because the native module keeps calling the delegate for as long as it stays
+    // initialized.
+    private static readonly LoggerDelegate LoggerCallback = Logger;
+
     internal static IApplicationCoreServices ApplicationCoreServices { get; private set; }
     internal static IDirectoryAccess BusDirectory { get; private set; }
 
@@ -43,7 +47,7 @@ namespace torneTec.Veos.Components
       base.StartupCompletedImpl();
       // The native library is initialized before any model file is written into the bus directory,
       // and only after the base startup has finished.
-      InterOpAccessInitialize(Logger);
+      InterOpAccessInitialize(LoggerCallback);
       BusDirectory = ApplicationCoreServices.ApplicationEnvironment.TemporaryDirectory.CreateTemporaryDirectory("BusCommunication");
     }
 
@@ -60,6 +64,7 @@ namespace torneTec.Veos.Components
 
     private static void Logger( string logMessage )
     {
+      System.Diagnostics.Trace.WriteLine( logMessage );
     }
   }
 }

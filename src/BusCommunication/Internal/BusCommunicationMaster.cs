@@ -169,8 +169,12 @@ namespace torneTec.Veos.Components.BusCommunication.Internal
 
     public void DisconnectBusEvent( IBusCommunicationCallbacks callbackProvider )
     {
-      // Removes every command for every listener, not only for the given provider.
-      commands.Clear();
+      // Removes only the given listener; the commands stay, so a request for a cluster without
+      // listeners still runs its native event.
+      foreach( var command in commands.Values )
+      {
+        command.Remove( callbackProvider );
+      }
     }
 
     private readonly Dictionary<long, TriggerCommand> commands = new Dictionary<long, TriggerCommand>();
