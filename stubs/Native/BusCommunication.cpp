@@ -114,14 +114,14 @@ extern "C"
     return true;
   }
 
-  int InterOpAccessGetMapping( const char* processId, int* arraySize, Cluster** handlePtrArray, int* handleIdArray )
+  bool InterOpAccessGetMapping( const char* processId, int* arraySize, Cluster** handlePtrArray, int* handleIdArray )
   {
     const auto& tied = processClusters[processId];
     int count = static_cast<int>( tied.size() );
     if( count > *arraySize )
     {
       *arraySize = count;
-      return 0;
+      return false;
     }
     for( int i = 0; i < count; i++ )
     {
@@ -129,7 +129,7 @@ extern "C"
       handleIdArray[i] = tied[i]->handleId;
     }
     *arraySize = count;
-    return 1;
+    return true;
   }
 
   bool StandInRequestBusEvent( long long time, int clusterHandleId )

@@ -71,6 +71,7 @@ namespace torneTec.Veos.Components.BusCommunication.Internal
     [DllImport(NativeModuleName, CallingConvention = CallingConvention.Cdecl)]
     private static extern void InterOpAccessOnEventTrigger(long currentTime, IntPtr clusterPtr);
     [DllImport( NativeModuleName, CallingConvention = CallingConvention.Cdecl )]
+    [return: MarshalAs(UnmanagedType.I1)]
     private static extern bool InterOpAccessGetMapping( [In] byte[] processId,
       [In,Out] ref int arraySize, [Out] IntPtr[] handlePtrArray,
       [Out] int[] handleIdArray );
