@@ -51,13 +51,12 @@ namespace torneTec.Veos.Components.BusCommunication.Internal
         // followed by a LIN cluster gets MaxHandleId 0 and then 1 when the counter starts at 0.
         if( clusters.Add( cluster ) )
         {
-          var c = new BusConfiguration.Types.BusCluster
+          busConfiguration.CanClusters.Add( new BusConfiguration.Types.BusCluster
           {
             Name = cluster.Name,
             UniqueId = cluster.Id.ToString(),
             HandleId = busConfiguration.MaxHandleId++
-          };
-          busConfiguration.CanClusters.Add(c);
+          } );
         }
       }
       else
@@ -89,13 +88,12 @@ namespace torneTec.Veos.Components.BusCommunication.Internal
         request.ClusterId = cluster.Id.ToString();
         if( clusters.Add( cluster ) )
         {
-          var c = new BusConfiguration.Types.BusCluster
+          busConfiguration.EthClusters.Add( new BusConfiguration.Types.BusCluster
           {
             Name = cluster.Name,
             UniqueId = cluster.Id.ToString(),
             HandleId = busConfiguration.MaxHandleId++
-          };
-          busConfiguration.EthClusters.Add(c);
+          } );
         }
       }
       else
@@ -124,13 +122,12 @@ namespace torneTec.Veos.Components.BusCommunication.Internal
         request.ClusterId = cluster.Id.ToString();
         if (clusters.Add(cluster))
         {
-          var c = new BusConfiguration.Types.BusCluster
+          busConfiguration.FrClusters.Add(new BusConfiguration.Types.BusCluster
           {
             Name = cluster.Name,
             UniqueId = cluster.Id.ToString(),
             HandleId = busConfiguration.MaxHandleId++
-          };
-          busConfiguration.FrClusters.Add(c);
+          });
         }
       }
       else
@@ -159,13 +156,12 @@ namespace torneTec.Veos.Components.BusCommunication.Internal
         request.ClusterId = cluster.Id.ToString();
         if (clusters.Add(cluster))
         {
-          var c = new BusConfiguration.Types.BusCluster
+          busConfiguration.LinClusters.Add(new BusConfiguration.Types.BusCluster
           {
             Name = cluster.Name,
             UniqueId = cluster.Id.ToString(),
             HandleId = busConfiguration.MaxHandleId++
-          };
-          busConfiguration.LinClusters.Add(c);
+          });
         }
       }
       else
